@@ -302,9 +302,9 @@ namespace Dorravel.Workspace.Provider.Speech
         /// </summary>
         private static string Qualify(ISpeechProviderPlugin plugin, string voice)
         {
-            // Any colon counts as already qualified, so "cd:ef" is returned unchanged rather than
-            // becoming "ab:cd:ef".
-            if (string.IsNullOrWhiteSpace(voice) || voice.Contains(':'))
+            // Only this plugin's own prefix counts as already qualified, so the plugin's id "cd:ef"
+            // becomes "ab:cd:ef", which SplitVoice turns back into "cd:ef".
+            if (string.IsNullOrWhiteSpace(voice) || voice.StartsWith(plugin.GetVoicePrefix() + ":", StringComparison.OrdinalIgnoreCase))
             {
                 return voice;
             }

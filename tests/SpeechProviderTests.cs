@@ -115,9 +115,12 @@ namespace Dorravel.Workspace.Provider.Speech.Tests
         [Fact]
         public async Task ListVoicesQualifiesTheVoicesOfEveryPlugin()
         {
-            FakePlugin a = new FakePlugin("A", "ab") { Voices = { new SpeechVoiceModel { Id = "v1" } } };
+            FakePlugin a = new FakePlugin("A", "ab") { Voices = { new SpeechVoiceModel { Id = "v1" }, new SpeechVoiceModel { Id = "c:d" } } };
             FakePlugin b = new FakePlugin("B", "cd") { Voices = { new SpeechVoiceModel { Id = "w1" } } };
-            Assert.Equal("A/ab:v1,B/cd:w1", Voices(await Provider(a, b).ListVoices("{}")));
+            SpeechProvider provider = Provider(a, b);
+            Assert.Equal("A/ab:v1,A/ab:c:d,B/cd:w1", Voices(await provider.ListVoices("{}")));
+            Assert.Equal("ab:c:d", ((SpeechSynthesisResultModel)(await provider.Synthesize("{\"Text\":\"hi\",\"Voice\":\"ab:c:d\"}")).Data).Voice);
+            Assert.Equal("c:d", a.Request.Voice);
         }
 
         [Theory]
